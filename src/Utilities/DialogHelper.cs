@@ -1,6 +1,4 @@
-using DevExpress.XtraEditors;
 using DXP;
-using DevExpress.Utils;
 using System.Windows.Forms;
 
 namespace CMPTEditor.Utilities
