@@ -727,9 +727,9 @@ namespace CMPTEditor.Source_Code
                 // Built from the vault GUID of the file just loaded, before an import restores the
                 // previous one.
                 DictionariesManager = new DictionariesManager(Template.GetVaultGUID());
+                currentFilePath = filePath;
                 if (import)
                 {
-                    currentFilePath = filePath;
                     if (!string.IsNullOrEmpty(value))
                     {
                         Template.SetVaultGUID(value);
