@@ -66,6 +66,10 @@ namespace DXP
             {
                 view.Form.Text = Path.GetFileName(document.GetFileName());
                 view.Form.Activated += (sender, e) => FocusedDocument = document;
+                view.Form.FormClosed += (sender, e) =>
+                {
+                    if (Documents.Contains(document)) CloseDocument(document);
+                };
                 view.Form.Show();
             }
             return document;

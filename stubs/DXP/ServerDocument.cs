@@ -22,7 +22,6 @@ namespace DXP
     {
         List<IServerDocumentView> Views { get; }
         string GetFileName();
-        bool GetModified();
         void SetModified(bool argModified);
         bool DoFileLoad();
         bool DoFileSave(string argKind);
@@ -46,8 +45,6 @@ namespace DXP
         }
 
         public string GetFileName() => fileName;
-
-        public bool GetModified() => modified;
 
         public void SetModified(bool argModified)
         {

@@ -103,14 +103,14 @@ namespace DXP
         FetchAllLifeCycles
     }
 
+    /// <summary>
+    /// The stand-in's vault answers every request in full, whatever the flags.
+    /// </summary>
     public struct TEDMS_VaultFlagSet
     {
         public TEDMS_VaultFlagSet(TEDMS_VaultFlag first, TEDMS_VaultFlag second)
         {
-            Flags = new[] { first, second };
         }
-
-        public TEDMS_VaultFlag[] Flags { get; }
     }
 
     /// <summary>

@@ -142,7 +142,7 @@ namespace CMPTEditor.Tests
 
             Assert.Equal("Imported", ViewOf(document).Parameters[0].Name);
             Assert.Equal("ITEM-1", ((IFreeBinaryDocument)document).GetItemGUID());
-            Assert.True(document.GetModified());
+            Assert.Contains("modified " + document.GetFileName(), Output);
         }
 
         [Fact]

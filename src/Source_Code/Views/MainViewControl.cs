@@ -181,7 +181,7 @@ namespace CMPTEditor.Source_Code.Views
 
         public void Import(string extension)
         {
-            using (var dialog = new OpenFileDialog { Filter = "*." + extension + "|*." + extension })
+            using (var dialog = new OpenFileDialog { Filter = "*." + extension + "|*." + extension + ";*." + extension.ToUpperInvariant() })
             {
                 if (dialog.ShowDialog() == DialogResult.OK) OnImport?.Invoke(this, FileEventArgs(dialog.FileName));
             }
