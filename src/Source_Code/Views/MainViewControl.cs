@@ -176,7 +176,6 @@ namespace CMPTEditor.Source_Code.Views
         public void ForceSave()
         {
             grid.EndEdit();
-            if (grid.DataSource != null) BindingContext[grid.DataSource].EndCurrentEdit();
         }
 
         public void Import(string extension)
@@ -274,9 +273,11 @@ namespace CMPTEditor.Source_Code.Views
                 typeOptions.Add(new ParamTypeWrapper(Resources.AddNewDictionary, wrapper => manager.ManageDictionaries()));
             }
             typeColumn.Items.Clear();
-            typeColumn.Items.AddRange(typeOptions.Select(o => (object)o.DisplayName).ToArray());
+            typeColumn.Items.AddRange(TypeOptionNames());
             SetupRows();
         }
+
+        private object[] TypeOptionNames() => typeOptions.Select(o => (object)o.DisplayName).ToArray();
 
         private void SetupRows()
         {
@@ -301,7 +302,7 @@ namespace CMPTEditor.Source_Code.Views
             typeCell.Items.Clear();
             if (parameter.SystemType == SystemType.Default)
             {
-                typeCell.Items.AddRange(typeOptions.Select(o => (object)o.DisplayName).ToArray());
+                typeCell.Items.AddRange(TypeOptionNames());
             }
             if (!typeCell.Items.Contains(parameter.Type.DisplayName)) typeCell.Items.Add(parameter.Type.DisplayName);
             typeCell.Value = parameter.Type.DisplayName;
@@ -357,7 +358,7 @@ namespace CMPTEditor.Source_Code.Views
 
         /// <summary>
         /// A picked type is given to the row's parameter, except the action entry, which runs its
-        /// action and keeps the old type.
+        /// action, keeps the old type and offers the dictionaries anew.
         /// </summary>
         private void Grid_CellValueChanged(object sender, DataGridViewCellEventArgs e)
         {
@@ -370,7 +371,7 @@ namespace CMPTEditor.Source_Code.Views
                 if (option?.CustomAction != null)
                 {
                     option.PerformCustomAction();
-                    SetupRows();
+                    LoadTypeOptions();
                     return;
                 }
                 if (option != null) parameter.Type = option;
