@@ -254,20 +254,20 @@ namespace CMPTEditor.Source_Code.Views
 
         private void LoadTypeOptions()
         {
+            var manager = dictionariesManager;
             typeOptions.Clear();
             for (var type = ParamType.Text; type <= ParamType.Time; type++)
             {
                 typeOptions.Add(new ParamTypeWrapper(type));
             }
-            if (dictionariesManager != null && dictionariesManager.IsDictionariesSupportedAndAllowed)
+            if (manager != null && manager.IsDictionariesSupportedAndAllowed)
             {
-                var dictionaries = dictionariesManager.GetDictionaryList();
+                var dictionaries = manager.GetDictionaryList();
                 for (int i = 0; i < (dictionaries?.GetCount() ?? 0); i++)
                 {
                     typeOptions.Add(new ParamTypeDictionaryWrapper(dictionaries.GetItem(i)));
                 }
             }
-            var manager = dictionariesManager;
             if (manager != null && manager.CanManageDictionaries)
             {
                 typeOptions.Add(new ParamTypeWrapper(Resources.AddNewDictionary, wrapper => manager.ManageDictionaries()));
@@ -375,7 +375,7 @@ namespace CMPTEditor.Source_Code.Views
                     return;
                 }
                 if (option != null) parameter.Type = option;
-                SetupRows();
+                Quietly(() => SetupRow(row));
             }
             RaiseModified(sender, e);
         }
