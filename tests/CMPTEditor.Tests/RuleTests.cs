@@ -6,6 +6,7 @@ using DXP;
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using Xunit;
@@ -106,6 +107,20 @@ namespace CMPTEditor.Tests
             var saved = XDocument.Load(document.GetFileName()).Descendants("Parameter").Single(p => (string)p.Attribute("Name") == "Case");
             Assert.Equal(new[] { "Dictionary", "DICT-1", "0603" }, new[] { "DefinitionType", "DefinitionGUID", "DefaultValue" }.Select(a => (string)saved.Attribute(a)));
             Assert.True(((CMPTServerDocument)document).Validate());
+        }
+
+        [Fact]
+        public void ARowDeletedWithTheDeleteKeyMarksTheDocumentModified()
+        {
+            var document = Open("Resistor.CMPT", Resistor);
+            var grid = ViewOf(document).Controls.OfType<DataGridView>().Single();
+            Assert.DoesNotContain("modified", Output);
+
+            grid.Rows[0].Selected = true;
+            typeof(DataGridView).GetMethod("ProcessDataGridViewKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { new KeyEventArgs(Keys.Delete) });
+
+            Assert.Equal(6, ViewOf(document).Parameters.Count);
+            Assert.Contains("modified " + document.GetFileName(), Output);
         }
 
         [Fact]

@@ -58,7 +58,6 @@ namespace CMPTEditor.Source_Code.Views
             grid.DataBindingComplete += (sender, e) => SetupRows();
             grid.CurrentCellDirtyStateChanged += Grid_CurrentCellDirtyStateChanged;
             grid.CellValueChanged += Grid_CellValueChanged;
-            grid.UserDeletedRow += RaiseModified;
             LoadTypeOptions();
             var addButton = new Button { Text = "Add parameter", AutoSize = true };
             addButton.Click += AddButton_Click;
@@ -84,7 +83,12 @@ namespace CMPTEditor.Source_Code.Views
         public BindingList<ParameterWrapper> Parameters
         {
             get => parameters;
-            set => Quietly(() => grid.DataSource = parameters = value);
+            set => Quietly(() =>
+            {
+                if (parameters != null) parameters.ListChanged -= Parameters_ListChanged;
+                grid.DataSource = parameters = value;
+                if (parameters != null) parameters.ListChanged += Parameters_ListChanged;
+            });
         }
 
         /// <summary>
@@ -336,13 +340,18 @@ namespace CMPTEditor.Source_Code.Views
             grid.BeginEdit(true);
         }
 
+        /// <summary>
+        /// A row deleted with the Delete key or the button is an edit; Mono's grid raises no
+        /// UserDeletedRow for the key.
+        /// </summary>
+        private void Parameters_ListChanged(object sender, ListChangedEventArgs e)
+        {
+            if (e.ListChangedType == ListChangedType.ItemDeleted) RaiseModified(sender, e);
+        }
+
         private void DeleteButton_Click(object sender, EventArgs e)
         {
-            if (grid.CurrentRow?.DataBoundItem is ParameterWrapper parameter)
-            {
-                parameters.Remove(parameter);
-                RaiseModified(sender, e);
-            }
+            if (grid.CurrentRow?.DataBoundItem is ParameterWrapper parameter) parameters.Remove(parameter);
         }
 
         /// <summary>
