@@ -45,9 +45,8 @@ namespace CMPTEditor.Source_Code
                 get
                 {
                     // The wrapper is refetched on every access while the vault passes the checks;
-                    // if they fail, the last wrapper fetched is still returned rather than null.
-                    if (IsDictionariesSupportedAndAllowed_Internal())
-                        edmsManager = DXP.Utils.GetDXPServerManager()?.GetDictionariesManagerWrapper();
+                    // if they fail, it is dropped and null is returned.
+                    edmsManager = IsDictionariesSupportedAndAllowed_Internal() ? DXP.Utils.GetDXPServerManager()?.GetDictionariesManagerWrapper() : null;
 
                     return edmsManager;
                 }

@@ -322,8 +322,10 @@ namespace CMPTEditor.Source_Code
                 }
 
                 result = Template.SaveComponentTemplateToFile(filePath);
-                // The modified flag is cleared even when the template save returns false.
-                ServerDocument.SetModified(false);
+                // Only a successful save of the document's own file clears the modified flag; an
+                // export to another file leaves it as it was.
+                if (result && string.Equals(filePath, ServerDocument.GetFileName(), StringComparison.OrdinalIgnoreCase))
+                    ServerDocument.SetModified(false);
             }
             catch (Exception ex)
             {
@@ -727,7 +729,10 @@ namespace CMPTEditor.Source_Code
                 // Built from the vault GUID of the file just loaded, before an import restores the
                 // previous one.
                 DictionariesManager = new DictionariesManager(Template.GetVaultGUID());
-                currentFilePath = filePath;
+                // An imported file is not the document's own, so the .Info lookup stays with the
+                // document's path.
+                if (!import)
+                    currentFilePath = filePath;
                 if (import)
                 {
                     if (!string.IsNullOrEmpty(value))

@@ -15,10 +15,15 @@ namespace CMPTEditor.Utilities
         /// </summary>
         public static double GetFileModifiedDateTame(string argFileName)
         {
-            // The base address of the main module is its module handle, so GetProcAddress can
-            // search the host's own exports.
-            IntPtr hModule = Process.GetCurrentProcess().MainModule.BaseAddress;
-            string moduleName = Path.GetFileName(Process.GetCurrentProcess().MainModule.ModuleName);
+            // Loading the main module's file gives its module handle with a reference that
+            // FreeLibrary releases below, so GetProcAddress can search the host's own exports.
+            IntPtr hModule;
+            string moduleName;
+            using (var process = Process.GetCurrentProcess())
+            {
+                hModule = LoadLibrary(process.MainModule.FileName);
+                moduleName = Path.GetFileName(process.MainModule.ModuleName);
+            }
             try
             {
 

@@ -1,6 +1,7 @@
 /* Stand-in of the host executable's file-date export, for Mono on Linux: CMPTEditor.dll.config maps
-   kernel32.dll here, GetProcAddress finds VFSAPI_VFS_GetFileAttributesByName and FreeLibrary does
-   nothing. */
+   kernel32.dll here, LoadLibrary takes a reference to the running program, GetProcAddress finds
+   VFSAPI_VFS_GetFileAttributesByName and FreeLibrary releases the reference. */
+#include <dlfcn.h>
 #include <stdint.h>
 #include <string.h>
 #include <sys/stat.h>
@@ -39,8 +40,13 @@ void *GetProcAddress(void *module, const char *name)
     return strcmp(name, "VFSAPI_VFS_GetFileAttributesByName") == 0 ? (void *)VFSAPI_VFS_GetFileAttributesByName : 0;
 }
 
+void *LoadLibrary(const char *name)
+{
+    (void)name;
+    return dlopen(0, RTLD_LAZY);
+}
+
 int FreeLibrary(void *module)
 {
-    (void)module;
-    return 1;
+    return module != 0 && dlclose(module) == 0;
 }

@@ -5,6 +5,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using Xunit;
@@ -150,14 +151,19 @@ namespace CMPTEditor.Tests
         {
             var document = Open("Resistor.CMPT", Resistor);
             var target = Path.Combine(Folder, "Exported.cmpt");
+            var allowOverride = ViewOf(document).Controls.OfType<TableLayoutPanel>().Single().Controls.OfType<CheckBox>().First();
+            allowOverride.Checked = false;
 
             AnswerFileDialog(target);
             var parameters = string.Empty;
             new Commands().Command_Export(document.Views[0], ref parameters);
+            allowOverride.Checked = true;
 
             var exported = XDocument.Load(target).Root;
             Assert.Equal("ITEM-1", (string)exported.Attribute("ItemGUID"));
             Assert.Contains("Resistance", exported.Descendants("Parameter").Select(p => (string)p.Attribute("Name")));
+            // The export leaves the document modified, so the later edit is no new change.
+            Assert.Single(Regex.Matches(Output, "modified "));
         }
 
         [Fact]
