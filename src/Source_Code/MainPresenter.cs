@@ -729,10 +729,6 @@ namespace CMPTEditor.Source_Code
                 // Built from the vault GUID of the file just loaded, before an import restores the
                 // previous one.
                 DictionariesManager = new DictionariesManager(Template.GetVaultGUID());
-                // An imported file is not the document's own, so the .Info lookup stays with the
-                // document's path.
-                if (!import)
-                    currentFilePath = filePath;
                 if (import)
                 {
                     if (!string.IsNullOrEmpty(value))
@@ -747,6 +743,12 @@ namespace CMPTEditor.Source_Code
                     {
                         Template.SetRevisionGUID(revisionGUID);
                     }
+                }
+                else
+                {
+                    // An imported file is not the document's own, so only an ordinary load moves
+                    // the .Info lookup to the loaded file's path.
+                    currentFilePath = filePath;
                 }
                 // Cleared before UpdateUI. The import handler marks the document modified again
                 // after this returns.
