@@ -119,7 +119,7 @@ namespace CMPTEditor.Source_Code
         {
             if (System.IO.File.Exists(GetFileName()))
             {
-                fileModifiedDate = Utilities.VFS_Utils.GetFileModifiedDateTame(GetFileName());
+                fileModifiedDate = Utilities.VFS_Utils.GetFileModifiedDateTime(GetFileName());
             }
 
             docModifiedDate = fileModifiedDate;

@@ -13,7 +13,7 @@ namespace CMPTEditor.Utilities
         /// system's attribute call, so paths the host resolves are handled as well. Throws if the
         /// export is absent.
         /// </summary>
-        public static double GetFileModifiedDateTame(string argFileName)
+        public static double GetFileModifiedDateTime(string argFileName)
         {
             // Loading the main module's file gives its module handle with a reference that
             // FreeLibrary releases below, so GetProcAddress can search the host's own exports.
@@ -29,14 +29,14 @@ namespace CMPTEditor.Utilities
 
                 var procAddress = GetProcAddress(hModule, "VFSAPI_VFS_GetFileAttributesByName");
                 if (procAddress == IntPtr.Zero)
-                    throw new Exception($"Can't find function \"{"VFSAPI_VFS_GetFileAttributesByName"}\" in library \"{moduleName}\"");
+                    throw new Exception($"Can't find function \"VFSAPI_VFS_GetFileAttributesByName\" in library \"{moduleName}\"");
 
                 var proc = (VFSAPI_VFS_GetFileAttributesByNameNew)Marshal.GetDelegateForFunctionPointer(procAddress, typeof(VFSAPI_VFS_GetFileAttributesByNameNew));
-                TVFS_FileAttributes atributes = new TVFS_FileAttributes();
+                TVFS_FileAttributes attributes = new TVFS_FileAttributes();
                 // The call's outcome is not checked; if it fails, Modified keeps its default
                 // value.
-                proc(argFileName, ref atributes);
-                return atributes.Modified;
+                proc(argFileName, ref attributes);
+                return attributes.Modified;
             }
             finally
             {
@@ -61,7 +61,7 @@ namespace CMPTEditor.Utilities
         [UnmanagedFunctionPointer(CallingConvention.StdCall, CharSet = CharSet.Unicode)]
         private delegate void VFSAPI_VFS_GetFileAttributesByNameNew(
           string argFileName,
-          ref TVFS_FileAttributes argAtributes);
+          ref TVFS_FileAttributes argAttributes);
 
        
     }

@@ -183,7 +183,7 @@ namespace CMPTEditor.Tests
             var path = Write("Dated.CMPT", Resistor);
             File.SetLastWriteTime(path, new DateTime(2024, 5, 6, 7, 8, 9));
 
-            Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 9), DateTime.FromOADate(VFS_Utils.GetFileModifiedDateTame(path)), TimeSpan.FromSeconds(1));
+            Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 9), DateTime.FromOADate(VFS_Utils.GetFileModifiedDateTime(path)), TimeSpan.FromSeconds(1));
         }
     }
 }
