@@ -674,7 +674,7 @@ namespace CMPTEditor.Source_Code
         private void UpdateModelLink(IComponentTemplateModelLink modelLink, ParameterWrapper updatedParameter)
         {
             modelLink.SetName(updatedParameter.Name);
-            modelLink.SetDataType(DataHelper.ParamTypeToContnetTypeGUID(updatedParameter.Type.Type));
+            modelLink.SetDataType(DataHelper.ParamTypeToContentTypeGUID(updatedParameter.Type.Type));
             modelLink.SetDescription(updatedParameter.Description);
             modelLink.SetIsReadOnly(updatedParameter.IsReadOnly);
             modelLink.SetIsHidden(!updatedParameter.IsVisible);

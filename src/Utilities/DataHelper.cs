@@ -59,7 +59,7 @@ namespace CMPTEditor.Utilities
 
         /// <summary>
         /// Only value types are handled here; the model types PCBLIB, SCHLIB and the harness types
-        /// throw and belong to ParamTypeToContnetTypeGUID.
+        /// throw and belong to ParamTypeToContentTypeGUID.
         /// </summary>
         public static string ParamTypeToParameterTypeGUID(ParamType paramType)
         {
@@ -123,7 +123,7 @@ namespace CMPTEditor.Utilities
             }
         }
 
-        public static string ParamTypeToContnetTypeGUID(ParamType paramType)
+        public static string ParamTypeToContentTypeGUID(ParamType paramType)
         {
             switch (paramType)
             {

@@ -27,7 +27,7 @@ namespace CMPTEditor.Tests
                 Assert.Equal(type, DataHelper.ParameterTypeGUIDToParamType(DataHelper.ParamTypeToParameterTypeGUID(type)));
             }
             var modelTypes = new[] { ParamType.PCBLIB, ParamType.SCHLIB, ParamType.HarnessWiring, ParamType.HarnessLayout };
-            Assert.Equal(modelTypes, modelTypes.Select(t => DataHelper.ContentTypeGUIDToParamType(DataHelper.ParamTypeToContnetTypeGUID(t))).ToArray());
+            Assert.Equal(modelTypes, modelTypes.Select(t => DataHelper.ContentTypeGUIDToParamType(DataHelper.ParamTypeToContentTypeGUID(t))).ToArray());
             Assert.Equal(new[] { SystemType.ModelLink_Footprint, SystemType.ModelLink_Symbol, SystemType.ModelLink_HarnessConnectivity, SystemType.ModelLink_HarnessLayout },
                 modelTypes.Select(DataHelper.GetModelLinkSystemType).ToArray());
         }
@@ -38,7 +38,7 @@ namespace CMPTEditor.Tests
             Assert.Throws<Exception>(() => DataHelper.ParameterTypeGUIDToParamType(TextType.ToLowerInvariant()));
             Assert.Throws<Exception>(() => DataHelper.ParamTypeToParameterTypeGUID(ParamType.PCBLIB));
             Assert.Contains(TextType, Assert.Throws<Exception>(() => DataHelper.ContentTypeGUIDToParamType(TextType)).Message);
-            Assert.Throws<Exception>(() => DataHelper.ParamTypeToContnetTypeGUID(ParamType.Text));
+            Assert.Throws<Exception>(() => DataHelper.ParamTypeToContentTypeGUID(ParamType.Text));
             Assert.Throws<Exception>(() => DataHelper.GetModelLinkSystemType(ParamType.ComponentType));
         }
 
