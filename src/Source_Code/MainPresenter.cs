@@ -46,7 +46,7 @@ namespace CMPTEditor.Source_Code
             return cmplibManager;
         }
 
-        public CMPTEditor.Source_Code.Entities.IView View { get; set; }
+        public IView View { get; set; }
         public bool TestMode { get; set; }
         private IEDMS_Vault CurrentVault
         {
@@ -58,7 +58,7 @@ namespace CMPTEditor.Source_Code
         /// the library manager is not available at that point.
         /// </summary>
         private IComponentTemplate Template => this.template != null ? this.template :
-            (this.template = IComponentLibraryManagerHelper.CreateTemplate(MainPresenter.GetCmplibManager()));
+            (this.template = IComponentLibraryManagerHelper.CreateTemplate(GetCmplibManager()));
 
         private DictionariesManager dictionariesManager;
 
@@ -80,18 +80,18 @@ namespace CMPTEditor.Source_Code
         public static string GenerateNewDocumentPath()
         {
             var clientAPI = IClientHelper.GetClientAPI(DXP.GlobalVars.Client);
-            var autodoesktopPath = clientAPI.SpecialFolder_AltiumAllUserDocuments();
+            var allUserDocumentsPath = clientAPI.SpecialFolder_AltiumAllUserDocuments();
 
             int i = 0;
             string newTemplateName;
-            string newtTempatePath;
+            string newTemplatePath;
             do
             {
                 i++;
                 newTemplateName = "ComponentTemplate" + i;
-                newtTempatePath = Combine(autodoesktopPath, newTemplateName + ".CMPT");
-            } while (File.Exists(newtTempatePath));
-            return newtTempatePath;
+                newTemplatePath = Combine(allUserDocumentsPath, newTemplateName + ".CMPT");
+            } while (File.Exists(newTemplatePath));
+            return newTemplatePath;
         }
 
         /// <summary>
@@ -134,10 +134,10 @@ namespace CMPTEditor.Source_Code
                 revisionData.Add("_revisionData " + i, i.ToString());
                 var parameter = new ParameterWrapper();
                 parameter.Name = "ParameterWrapper " + i;
-                var operand = i % 2 == 1;
-                parameter.IsReadOnly = operand;
-                parameter.IsRequired = !operand;
-                parameter.IsVisible = operand;
+                var isOdd = i % 2 == 1;
+                parameter.IsReadOnly = isOdd;
+                parameter.IsRequired = !isOdd;
+                parameter.IsVisible = isOdd;
                 parameter.DefaultValue = "Default value " + i;
                 parameter.Description = ParameterDescription + i;
                 gridData.Add(parameter);
@@ -413,7 +413,6 @@ namespace CMPTEditor.Source_Code
             IComponentTemplateParameterList parameters = IComponentTemplateHelper.GetParameters(Template);
             for (int i = 0; i < parameters.GetCount(); i++)
             {
-                // Create the wrapped parameter.
                 IComponentTemplateParameter tempParam = IComponentTemplateParameterListHelper.Get(parameters, i);
                 //Create Wrapped Parameter
                 ParameterWrapper p = new ParameterWrapper
@@ -640,8 +639,8 @@ namespace CMPTEditor.Source_Code
                 if (infoFilePath != null)
                 {
                     var vaultGuidLabel = "VaultGUID=";
-                    var infoFilString = File.ReadAllLines(infoFilePath);
-                    foreach (var rowString in infoFilString)
+                    var infoFileLines = File.ReadAllLines(infoFilePath);
+                    foreach (var rowString in infoFileLines)
                     {
                         if (!rowString.Contains(@"\" + documentName)) continue;
                         var vaultGuidIndex = rowString.IndexOf(vaultGuidLabel, StringComparison.Ordinal);
@@ -703,7 +702,7 @@ namespace CMPTEditor.Source_Code
         {
             try
             {
-                string value = Template.GetVaultGUID();
+                string vaultGUID = Template.GetVaultGUID();
                 string itemGUID = Template.GetItemGUID();
                 string revisionGUID = Template.GetRevisionGUID();
                 string extension = GetExtension(filePath);
@@ -731,9 +730,9 @@ namespace CMPTEditor.Source_Code
                 DictionariesManager = new DictionariesManager(Template.GetVaultGUID());
                 if (import)
                 {
-                    if (!string.IsNullOrEmpty(value))
+                    if (!string.IsNullOrEmpty(vaultGUID))
                     {
-                        Template.SetVaultGUID(value);
+                        Template.SetVaultGUID(vaultGUID);
                     }
                     if (!string.IsNullOrEmpty(itemGUID))
                     {
@@ -763,11 +762,11 @@ namespace CMPTEditor.Source_Code
             }
         }
 
-        private void Load(string vaultGUID, string revisonGUID)
+        private void Load(string vaultGUID, string revisionGUID)
         {
             try
             {
-                Template.LoadComponentTemplateFromRevisionGUID(vaultGUID, revisonGUID);
+                Template.LoadComponentTemplateFromRevisionGUID(vaultGUID, revisionGUID);
                 UpdateUI();
             }
             catch (Exception ex)
