@@ -33,7 +33,7 @@ public class Commands
     /// </summary>
     public void Command_LinkDocumentToReleaseVault(IServerDocumentView argContext, ref string argParameters)
     {
-        if (IServerDocumentViewHelper.GetOwnerDocument(argContext) is CMPTEditor.Source_Code.CMPTServerDocument cmptServerDocument)
+        if (IServerDocumentViewHelper.GetOwnerDocument(argContext) is CMPTServerDocument cmptServerDocument)
         {
             // VaultGUID, ItemGUID and RevisionGUID must all be present, or the indexer throws
             // KeyNotFoundException.
@@ -59,9 +59,9 @@ public class Commands
         var fileName = string.Empty;
         if (Utils.GetParamterValue(argParameters, "FileName", ref fileName) && !string.IsNullOrEmpty(fileName))
         {
-            if (IClientHelper.GetDocumentByPath(GlobalVars.Client, fileName) is CMPTEditor.Source_Code.CMPTServerDocument cMPTDoc)
+            if (IClientHelper.GetDocumentByPath(GlobalVars.Client, fileName) is CMPTServerDocument cmptServerDocument)
             {
-                valid = cMPTDoc.Validate();
+                valid = cmptServerDocument.Validate();
             }
         }
 
@@ -150,7 +150,7 @@ public class Commands
     /// </summary>
     public void Command_Import(IServerDocumentView argView, ref string argParameters)
     {
-        if (IServerDocumentViewHelper.GetOwnerDocument(argView) is CMPTEditor.Source_Code.CMPTServerDocument cmptServerDocument)
+        if (IServerDocumentViewHelper.GetOwnerDocument(argView) is CMPTServerDocument cmptServerDocument)
         {
             var paramDictionary = argParameters.Split('|').Select(x => x.Split('=')).ToDictionary(x => x[0], x => x[1]);
             cmptServerDocument.Import(paramDictionary["Ext"]);
@@ -159,7 +159,7 @@ public class Commands
 
     public void Command_Export(IServerDocumentView argView, ref string argParameters)
     {
-        if (IServerDocumentViewHelper.GetOwnerDocument(argView) is CMPTEditor.Source_Code.CMPTServerDocument cmptServerDocument)
+        if (IServerDocumentViewHelper.GetOwnerDocument(argView) is CMPTServerDocument cmptServerDocument)
         {
             cmptServerDocument.Export();
         }
