@@ -35,7 +35,7 @@ namespace CMPTEditor.Entities
         public ParamTypeDictionaryWrapper(string definitionGUID, Func<DictionariesManager> getDictionariesManager) : base(ParamType.Text)
         {
             this.getDictionariesManager = getDictionariesManager;
-            DefinitionType = $"Dictionary";
+            DefinitionType = DictionariesManager.DefinitionTypeDictionary;
             DefinitionGUID = definitionGUID;
         }
 
